@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Growl.Connector;
 using IssFlyoverGrowler.Properties;
+using Application = System.Windows.Forms.Application;
 
 
 namespace IssFlyoverGrowler
