@@ -16,7 +16,7 @@ namespace IssFlyoverGrowler
     public partial class Form1 : Form
     {
         private static bool _b_loggingEnabled = true;
-        public static string _logFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\IssFLyoverGrowler\\IssFLyoverGrowlerLog.txt";
+        public static string _logFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\IssFlyoverGrowler\\IssFlyoverGrowlerLog.txt";
         /// <summary>
         /// Keyed by alert time and pass start, so fetching the same feed again never schedules a
         /// second timer for the same lead time.
@@ -43,6 +43,7 @@ namespace IssFlyoverGrowler
             // Settings must be loaded before Growl registration and the first fetch, since both
             // read them.
             _appSettings.GetOrCreateSettingsFile();
+            _b_loggingEnabled = _appSettings.b_LoggingEnabled;
 
             Growler.RegisterGrowl(_appSettings);
 
@@ -57,6 +58,12 @@ namespace IssFlyoverGrowler
             InitializeComponent();
 
             lblVersion.Text = "Version: " + VERSION;
+
+            if (_appSettings.b_StartMinimized)
+            {
+                WindowState = FormWindowState.Minimized;
+                ShowInTaskbar = false;
+            }
 
             // This must follow InitializeComponent, because it fills listView1.
             GetFlyoverData();
@@ -375,7 +382,7 @@ namespace IssFlyoverGrowler
                 {
                     // Slashes and colons in the current date and time are replaced because they
                     // are not allowed in file names.
-                    string file = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\IssFLyoverGrowler\\" + DateTime.Now.ToString().Replace("/", "-").Replace(":", ".") + ".txt";
+                    string file = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\IssFlyoverGrowler\\" + DateTime.Now.ToString().Replace("/", "-").Replace(":", ".") + ".txt";
                     var sw = new StreamWriter(file, true);
                     sw.WriteLine(DateTime.Now + ":" + logString);
                     sw.Close();
