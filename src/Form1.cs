@@ -495,6 +495,9 @@ namespace IssFlyoverGrowler
 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            // Under Mono, a tray icon still shown at exit is removed by its finalizer, which then
+            // waits on the closed X connection and keeps the process from ending.
+            notifyIcon1.Visible = false;
             Application.Exit();
         }
     }
