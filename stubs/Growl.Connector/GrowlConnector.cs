@@ -116,7 +116,7 @@ namespace Growl.Connector
             request.Header("Notification-Name", notification.Name);
             request.Header("Notification-ID", notification.ID);
             request.Header("Notification-Title", notification.Title);
-            request.Header("Notification-Text", notification.Text == null ? null : notification.Text.Replace("\r\n", "\n"));
+            request.Header("Notification-Text", notification.Text.Replace("\r\n", "\n"));
             request.Icon("Notification-Icon", notification.Icon);
             if (callbackContext != null)
                 request.Header("Notification-Callback-Target", callbackContext.Url);
