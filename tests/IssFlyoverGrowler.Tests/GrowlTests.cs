@@ -75,27 +75,36 @@ namespace IssFlyoverGrowler.Tests
             }
         }
 
+        /// <summary>
+        /// Starts Form1 with the update check on, its request going through a proxy on the given
+        /// loopback port (where the test's update server answers, or nothing listens).
+        /// </summary>
+        private static void StartWithUpdateCheckThrough(int proxyPort, Receiver growl)
+        {
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + proxyPort);
+            TestFiles.WriteSettings(growl.Port, "", updates: true);
+            try
+            {
+                new Form1().Dispose();
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
+        }
+
         [Theory]
         [InlineData("20261213", true)]
         [InlineData("20110730", false)]
         public void The_update_check_announces_only_a_different_build_date(string buildDate, bool announced)
         {
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
             using (Receiver growl = new Receiver())
             using (Receiver updateServer = new Receiver())
             {
                 updateServer.HttpBody = "<appdata><latest_version>2.0</latest_version><build_date>" + buildDate +
                                         "</build_date><url>http://updates.test/new</url></appdata>";
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + updateServer.Port);
-                TestFiles.WriteSettings(growl.Port, "", updates: true);
-                try
-                {
-                    new Form1().Dispose();
-                }
-                finally
-                {
-                    WebRequest.DefaultWebProxy = proxy;
-                }
+                StartWithUpdateCheckThrough(updateServer.Port, growl);
 
                 Assert.StartsWith("GET " + Form1.UPDATE_CHECKER_URL + "?app_name=", updateServer.Requests.Single());
                 string[] notices = growl.Notifications;
@@ -112,19 +121,9 @@ namespace IssFlyoverGrowler.Tests
         [Fact]
         public void An_unreachable_update_server_sends_nothing()
         {
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
             using (Receiver growl = new Receiver())
             {
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
-                TestFiles.WriteSettings(growl.Port, "", updates: true);
-                try
-                {
-                    new Form1().Dispose();
-                }
-                finally
-                {
-                    WebRequest.DefaultWebProxy = proxy;
-                }
+                StartWithUpdateCheckThrough(1, growl);
                 Assert.Empty(growl.Notifications);
             }
         }
