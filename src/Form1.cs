@@ -158,110 +158,118 @@ namespace IssFlyoverGrowler
 
             foreach (SpaceflightUrlClass sfu in _appSettings.sfuList)
             {
-                Log("Checking " + sfu.name);
-                WebClient client = new WebClient();
-                // A failed download or a malformed feed throws out of this method to its caller.
-                string strIss = client.DownloadString(sfu.spaceflghtUrl);
-
-                Log("Length of strIss is " + strIss.Length);
-
-                XmlDocument _xmlIssDoc = new XmlDocument();
-                _xmlIssDoc.XmlResolver = null;
-                _xmlIssDoc.LoadXml(strIss);
-
-                // When logging is on, this writes the feed's text content to a new timestamped
-                // file for each location.
-                SaveFile(_xmlIssDoc.InnerText);
-                XmlNodeList flyovers = _xmlIssDoc.SelectNodes("/rss/channel/item");
-                Log("Flyover nodes: " + flyovers.Count.ToString());
-                Log("Adding flyovers");
-                foreach (XmlNode flyover in flyovers)
+                try
                 {
-                    string desc = flyover.SelectSingleNode("description").InnerText;
-                    string title = flyover.SelectSingleNode("title").InnerText;
+                    Log("Checking " + sfu.name);
+                    WebClient client = new WebClient();
+                    // A failed download or a malformed feed is logged below, and the next location
+                    // is checked.
+                    string strIss = client.DownloadString(sfu.spaceflghtUrl);
 
+                    Log("Length of strIss is " + strIss.Length);
 
-                    IssSightingClass isc = new IssSightingClass();
-                    isc.ParseStringIntoIssSightingClass(desc);
-                    isc.title = title;
+                    XmlDocument _xmlIssDoc = new XmlDocument();
+                    _xmlIssDoc.XmlResolver = null;
+                    _xmlIssDoc.LoadXml(strIss);
 
-                    ListViewItem lvi = new ListViewItem();
-
-                    TimeSpan ts = isc.flyoverStart - DateTime.Now;
-
-                    foreach (TimeSpan serverNotificationTime in sfu.notificationTimes)
+                    // When logging is on, this writes the feed's text content to a new timestamped
+                    // file for each location.
+                    SaveFile(_xmlIssDoc.InnerText);
+                    XmlNodeList flyovers = _xmlIssDoc.SelectNodes("/rss/channel/item");
+                    Log("Flyover nodes: " + flyovers.Count.ToString());
+                    Log("Adding flyovers");
+                    foreach (XmlNode flyover in flyovers)
                     {
-                        // Milliseconds until pass start minus the lead time. For example, a pass
-                        // in 30 min with a 10 min lead gives 1,200,000.
-                        double msg_alert_time = (isc.flyoverStart - serverNotificationTime - DateTime.Now).TotalMilliseconds;
+                        string desc = flyover.SelectSingleNode("description").InnerText;
+                        string title = flyover.SelectSingleNode("title").InnerText;
 
-                        // A lead time that has already passed is skipped, but the pass itself may
-                        // still be listed below.
-                        if (msg_alert_time > 0)
+
+                        IssSightingClass isc = new IssSightingClass();
+                        isc.ParseStringIntoIssSightingClass(desc);
+                        isc.title = title;
+
+                        ListViewItem lvi = new ListViewItem();
+
+                        TimeSpan ts = isc.flyoverStart - DateTime.Now;
+
+                        foreach (TimeSpan serverNotificationTime in sfu.notificationTimes)
                         {
-                            // The key has the form alertTime/~/passStart, both as
-                            // yyyy-MM-ddTHH:mm:ss. The part after "/~/" must match the _iscList
-                            // key.
-                            string key = String.Format("{0:s}", isc.flyoverStart - serverNotificationTime) + "/~/"
-                                         + String.Format("{0:s}", isc.flyoverStart);
+                            // Milliseconds until pass start minus the lead time. For example, a pass
+                            // in 30 min with a 10 min lead gives 1,200,000.
+                            double msg_alert_time = (isc.flyoverStart - serverNotificationTime - DateTime.Now).TotalMilliseconds;
 
-                            if(!_flyoverNotificationList.ContainsKey(key)) // so we don't have to restart the app for new times
+                            // A lead time that has already passed is skipped, but the pass itself may
+                            // still be listed below.
+                            if (msg_alert_time > 0)
                             {
-                                FlyoverNotification flyoverNotification = new FlyoverNotification();
+                                // The key has the form alertTime/~/passStart, both as
+                                // yyyy-MM-ddTHH:mm:ss. The part after "/~/" must match the _iscList
+                                // key.
+                                string key = String.Format("{0:s}", isc.flyoverStart - serverNotificationTime) + "/~/"
+                                             + String.Format("{0:s}", isc.flyoverStart);
 
-                                flyoverNotification.Elapsed += UpcomingFlyover;
-                                flyoverNotification.Interval = msg_alert_time;
-                                flyoverNotification.Enabled = true;
-                                // The timer fires once. Its interval is positive because of the
-                                // check above.
-                                flyoverNotification.AutoReset = false;
+                                if(!_flyoverNotificationList.ContainsKey(key)) // so we don't have to restart the app for new times
+                                {
+                                    FlyoverNotification flyoverNotification = new FlyoverNotification();
 
-                                // the next line is for recalibration only
-                                flyoverNotification.targetNotificationTime = isc.flyoverStart - serverNotificationTime;
-                                flyoverNotification.key = key;
-                                flyoverNotification.flyoverTime = isc.flyoverStart;
-                                flyoverNotification.name = sfu.name;
+                                    flyoverNotification.Elapsed += UpcomingFlyover;
+                                    flyoverNotification.Interval = msg_alert_time;
+                                    flyoverNotification.Enabled = true;
+                                    // The timer fires once. Its interval is positive because of the
+                                    // check above.
+                                    flyoverNotification.AutoReset = false;
 
-                                _flyoverNotificationList.Add(key, flyoverNotification);                               
+                                    // the next line is for recalibration only
+                                    flyoverNotification.targetNotificationTime = isc.flyoverStart - serverNotificationTime;
+                                    flyoverNotification.key = key;
+                                    flyoverNotification.flyoverTime = isc.flyoverStart;
+                                    flyoverNotification.name = sfu.name;
+
+                                    _flyoverNotificationList.Add(key, flyoverNotification);                               
+                                }
                             }
                         }
+
+                        // we've either already notified them about it - or -
+                        // there is no notification - either way we'll show the flyover in the list
+                        if (isc.flyoverStart > DateTime.Now)
+                        {
+                            // Subitem order must match the columns after Title: Date/Time, Duration,
+                            // Max Elv., Approach, Departure, Name, TTG.
+                            string[] subItems = new[]
+                                                    {
+                                                        String.Format("{0:s}",isc.flyoverStart), isc.duration, isc.maxElevation.ToString(),
+                                                        isc.approach, isc.departure, sfu.name, ShortFriendlyTimeToGo(ts)
+                                                    };
+                            listView1.Items.Add(isc.title).SubItems.AddRange(subItems);
+                        }
+
+                        // Ascending sorting uses the item text, which is the Title column.
+                        listView1.Sorting = SortOrder.Ascending;
+                        listView1.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
+                        // Column 3 is Max Elv. It is sized to its header rather than to its short
+                        // values.
+                        listView1.AutoResizeColumn(3, ColumnHeaderAutoResizeStyle.HeaderSize);
+
+                        // The first sighting for a start time wins. A later location with the same
+                        // start time keeps the earlier entry.
+                        if (!_iscList.ContainsKey(String.Format("{0:s}", isc.flyoverStart)))
+                        {
+                            _iscList.Add(String.Format("{0:s}", isc.flyoverStart), isc);
+                        }
                     }
-
-                    // we've either already notified them about it - or -
-                    // there is no notification - either way we'll show the flyover in the list
-                    if (isc.flyoverStart > DateTime.Now)
+                    // The count covers all locations processed so far, so a later empty feed is
+                    // reported only if every earlier one was empty too.
+                    if (listView1.Items.Count == 0)
                     {
-                        // Subitem order must match the columns after Title: Date/Time, Duration,
-                        // Max Elv., Approach, Departure, Name, TTG.
-                        string[] subItems = new[]
-                                                {
-                                                    String.Format("{0:s}",isc.flyoverStart), isc.duration, isc.maxElevation.ToString(),
-                                                    isc.approach, isc.departure, sfu.name, ShortFriendlyTimeToGo(ts)
-                                                };
-                        listView1.Items.Add(isc.title).SubItems.AddRange(subItems);
-                    }
-
-                    // Ascending sorting uses the item text, which is the Title column.
-                    listView1.Sorting = SortOrder.Ascending;
-                    listView1.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
-                    // Column 3 is Max Elv. It is sized to its header rather than to its short
-                    // values.
-                    listView1.AutoResizeColumn(3, ColumnHeaderAutoResizeStyle.HeaderSize);
-
-                    // The first sighting for a start time wins. A later location with the same
-                    // start time keeps the earlier entry.
-                    if (!_iscList.ContainsKey(String.Format("{0:s}", isc.flyoverStart)))
-                    {
-                        _iscList.Add(String.Format("{0:s}", isc.flyoverStart), isc);
+                        Log("Zero items in the list");
+                        Log(strIss);
+                        GrowlIt("Zero items in the list", "There are no upcoming flyovers in " + sfu.name + ".", null); 
                     }
                 }
-                // The count covers all locations processed so far, so a later empty feed is
-                // reported only if every earlier one was empty too.
-                if (listView1.Items.Count == 0)
+                catch (Exception e)
                 {
-                    Log("Zero items in the list");
-                    Log(strIss);
-                    GrowlIt("Zero items in the list", "There are no upcoming flyovers in " + sfu.name + ".", null); 
+                    Log("Error checking " + sfu.name + ": " + e.Message);
                 }
             }
             listView1.EndUpdate();

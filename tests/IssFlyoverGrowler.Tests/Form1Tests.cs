@@ -41,12 +41,14 @@ namespace IssFlyoverGrowler.Tests
         }
 
         [Fact]
-        public void The_list_shows_each_pass_to_come_with_its_cells_and_leaves_out_past_ones()
+        public void The_list_shows_each_pass_to_come_with_its_cells_and_leaves_out_past_ones_and_failed_feeds()
         {
             DateTime first = TestFiles.PassIn(new TimeSpan(2, 3, 30, 0));
             DateTime second = TestFiles.PassIn(TimeSpan.FromDays(5));
             string feed = TestFiles.WriteFeed(TestFiles.PassIn(TimeSpan.FromDays(-1)), first, second);
-            TestFiles.WriteSettings(TestFiles.NoGrowlHost, TestFiles.Location("Home", feed, "0.01:00:00"));
+            string missingFeed = new Uri(Path.Combine(TestFiles.Root, "missing.xml")).AbsoluteUri;
+            TestFiles.WriteSettings(TestFiles.NoGrowlHost, TestFiles.Location("Down", missingFeed, "0.01:00:00") +
+                                                           TestFiles.Location("Home", feed, "0.01:00:00"));
 
             using (Form1 form = new Form1())
             {
