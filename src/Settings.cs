@@ -67,7 +67,7 @@ namespace IssFlyoverGrowler
         /// <summary>
         /// Any failure while reading, including a missing file, bad XML, a bad bool or int, or a
         /// bad TimeSpan, lands in the catch and rewrites the file with defaults. A corrupt file is
-        /// therefore replaced rather than reported.
+        /// therefore replaced rather than reported, and kept as IssFlyoverGrowler.xml.bak.
         /// </summary>
         public Settings GetOrCreateSettingsFile()
         {
@@ -97,6 +97,10 @@ namespace IssFlyoverGrowler
                 // behave alike.
                 try
                 {
+                    // A file that could not be read is kept beside the defaults, so the user's
+                    // settings are not lost.
+                    if (File.Exists(strXmlPath))
+                        File.Copy(strXmlPath, strXmlPath + ".bak", true);
                     XmlTextWriter writer = new XmlTextWriter(strXmlPath, null);
                     writer.Formatting = Formatting.Indented;
                     writer.WriteStartDocument(false);
@@ -124,10 +128,9 @@ namespace IssFlyoverGrowler
 
                     writer.Flush();
                     writer.Close();
-                    // Returns this instance without setting its fields from the defaults just
-                    // written. strServerAddress and strServerPassword stay null, iPort stays 0 and
-                    // sfuList is empty until the file is read again.
-                    return this;
+                    // Reads the defaults just written into this instance, which also replaces any
+                    // values that a failed read had already set.
+                    return ReadXmlFile();
                 }
                 catch (Exception e)
                 {

@@ -29,15 +29,20 @@ namespace IssFlyoverGrowler.Tests
             if (Directory.Exists(TestFiles.SettingsFolder))
                 Directory.Delete(TestFiles.SettingsFolder, true);
 
-            using (Form1 form = new Form1())
+            Settings used = null;
+            // The default feed and the update server are out of reach behind a proxy where nothing listens.
+            TestFiles.ThroughProxy(1, () =>
             {
-                Assert.Equal("Version: " + form.VERSION, form.Controls["lblVersion"].Text);
-                Assert.Empty(Rows(form));
-            }
-            Settings written = new Settings().GetOrCreateSettingsFile();
-            Assert.Equal("127.0.0.1", written.strServerAddress);
-            Assert.Equal(23053, written.iPort);
-            Assert.Equal("Chesapeake", written.sfuList.Single().name);
+                using (Form1 form = new Form1())
+                {
+                    Assert.Equal("Version: " + form.VERSION, form.Controls["lblVersion"].Text);
+                    Assert.Empty(Rows(form));
+                    used = Field<Settings>(form, "_appSettings");
+                }
+            });
+            Assert.Equal("127.0.0.1", used.strServerAddress);
+            Assert.Equal(23053, used.iPort);
+            Assert.Equal("Chesapeake", used.sfuList.Single().name);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -81,17 +80,8 @@ namespace IssFlyoverGrowler.Tests
         /// </summary>
         private static void StartWithUpdateCheckThrough(int proxyPort, Receiver growl)
         {
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + proxyPort);
             TestFiles.WriteSettings(growl.Port, "", updates: true);
-            try
-            {
-                new Form1().Dispose();
-            }
-            finally
-            {
-                WebRequest.DefaultWebProxy = proxy;
-            }
+            TestFiles.ThroughProxy(proxyPort, () => new Form1().Dispose());
         }
 
         [Theory]

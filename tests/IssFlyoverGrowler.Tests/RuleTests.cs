@@ -9,16 +9,18 @@ namespace IssFlyoverGrowler.Tests
     public class RuleTests
     {
         [Fact]
-        public void A_bad_value_in_the_settings_file_replaces_it_with_the_defaults()
+        public void A_bad_value_in_the_settings_file_replaces_it_with_the_defaults_and_keeps_it_as_bak()
         {
             TestFiles.WriteSettings(5000, TestFiles.Location("Home", "http://127.0.0.1/home.xml", "0.01:00:00"));
-            File.WriteAllText(TestFiles.SettingsFile, File.ReadAllText(TestFiles.SettingsFile).Replace("<ServerPort>5000", "<ServerPort>many"));
+            string bad = File.ReadAllText(TestFiles.SettingsFile).Replace("<ServerPort>5000", "<ServerPort>many");
+            File.WriteAllText(TestFiles.SettingsFile, bad);
 
-            new Settings().GetOrCreateSettingsFile();
+            Settings replaced = new Settings().GetOrCreateSettingsFile();
 
-            Settings reread = new Settings().GetOrCreateSettingsFile();
-            Assert.Equal(23053, reread.iPort);
-            Assert.Equal("Chesapeake", reread.sfuList.Single().name);
+            Assert.Equal(23053, replaced.iPort);
+            Assert.Equal("Chesapeake", replaced.sfuList.Single().name);
+            Assert.Equal(23053, new Settings().GetOrCreateSettingsFile().iPort);
+            Assert.Equal(bad, File.ReadAllText(TestFiles.SettingsFile + ".bak"));
         }
 
         [Fact]

@@ -44,6 +44,21 @@ namespace IssFlyoverGrowler.Tests
                 "</CheckServerForApplicationUpdates><Urls>" + feeds + "</Urls></IssFlyoverGrowler>");
         }
 
+        /// <summary>Runs the action with every web request sent to a proxy on the given loopback port.</summary>
+        public static void ThroughProxy(int port, Action action)
+        {
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
+        }
+
         public static string Location(string name, string feedUrl, params string[] times)
         {
             return "<SpaceflightUrl><Url>" + feedUrl + "</Url><Name>" + name + "</Name><NotificationTimes>" +
