@@ -111,7 +111,13 @@ namespace IssFlyoverGrowler
                 // is still announced.
                 int.TryParse(iBuildDate, out build_date);
 
-                if (BUILD_DATE != build_date)
+                // The reply comes over plain HTTP, so its link is shown and offered only when it
+                // is a web page on the update server's own host. Any other link sends nothing.
+                Uri updateLink = new Uri(url_to_updated_app);
+                bool linkOnUpdateServer = (updateLink.Scheme == Uri.UriSchemeHttp || updateLink.Scheme == Uri.UriSchemeHttps)
+                                          && updateLink.Host == new Uri(UPDATE_CHECKER_URL).Host;
+
+                if (BUILD_DATE != build_date && linkOnUpdateServer)
                 {
                     string title = Application.ProductName + " Update Available";
                     string description = "There is an update to the " + Application.ProductName +

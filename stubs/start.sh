@@ -13,7 +13,7 @@ pids=()
 trap 'kill "${pids[@]}" 2>/dev/null' EXIT
 python3 -m http.server 8741 --bind 127.0.0.1 --directory "$here" >/dev/null 2>&1 & pids+=($!)
 python3 "$here/update_server.py" 8742 "ISS Flyover Growler" 1.0.0 "${UPDATE_BUILD_DATE:-20110730}" \
-    "http://127.0.0.1:8742/download" >/dev/null 2>&1 & pids+=($!)
+    "http://updates.example/download" >/dev/null 2>&1 & pids+=($!)
 if ! pgrep -x gol >/dev/null; then gol >/dev/null 2>&1 & pids+=($!); fi
 
 settings="${XDG_CONFIG_HOME:-$HOME/.config}/IssFlyoverGrowler/IssFlyoverGrowler.xml"

@@ -85,15 +85,16 @@ namespace IssFlyoverGrowler.Tests
         }
 
         [Theory]
-        [InlineData("20261213", true)]
-        [InlineData("20110730", false)]
-        public void The_update_check_announces_only_a_different_build_date(string buildDate, bool announced)
+        [InlineData("20261213", "http://updates.example/new", true)]
+        [InlineData("20110730", "http://updates.example/new", false)]
+        [InlineData("20261213", "http://elsewhere.example/new", false)]
+        public void The_update_check_announces_only_a_different_build_date_with_a_link_on_its_server(string buildDate, string link, bool announced)
         {
             using (Receiver growl = new Receiver())
             using (Receiver updateServer = new Receiver())
             {
                 updateServer.HttpBody = "<appdata><latest_version>2.0</latest_version><build_date>" + buildDate +
-                                        "</build_date><url>http://updates.test/new</url></appdata>";
+                                        "</build_date><url>" + link + "</url></appdata>";
                 StartWithUpdateCheckThrough(updateServer.Port, growl);
 
                 Assert.StartsWith("GET " + Form1.UPDATE_CHECKER_URL + "?app_name=", updateServer.Requests.Single());
@@ -102,8 +103,8 @@ namespace IssFlyoverGrowler.Tests
                 if (announced)
                 {
                     Assert.Contains("\r\nNotification-Name: Application Update\r\n", notices[0]);
-                    Assert.Contains("Please check http://updates.test/new for details.", notices[0]);
-                    Assert.Contains("\r\nNotification-Callback-Target: http://updates.test/new\r\n", notices[0]);
+                    Assert.Contains("Please check http://updates.example/new for details.", notices[0]);
+                    Assert.Contains("\r\nNotification-Callback-Target: http://updates.example/new\r\n", notices[0]);
                 }
             }
         }
