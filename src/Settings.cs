@@ -27,9 +27,8 @@ namespace IssFlyoverGrowler
 
         internal static void SaveSettings(Settings newSettings)
         {
-            // Writes the whole file from scratch, creating or overwriting it. The Urls section is
-            // always the fixed Chesapeake entry with one 0.01:00:00 time, not newSettings.sfuList,
-            // so saving drops any feeds the user had added.
+            // Writes the whole file from scratch, creating or overwriting it. The Urls section holds
+            // newSettings.sfuList, each lead time in the d.hh:mm:ss form that ReadXmlFile reads.
             string strXmlPath = (Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)) + @"\IssFlyoverGrowler\IssFlyoverGrowler.xml";
             // A null encoding makes the writer use UTF-8. This throws if the IssFlyoverGrowler
             // folder does not exist yet, and only GetOrCreateSettingsFile creates that folder.
@@ -46,17 +45,21 @@ namespace IssFlyoverGrowler
             writer.WriteElementString("CheckServerForApplicationUpdates", newSettings.b_checkServerForApplicationUpdates.ToString());
 
             writer.WriteStartElement("Urls");
-            // The three WriteEndElement calls further down close NotificationTimes, SpaceflightUrl
-            // and Urls, in that order. The fourth closes the IssFlyoverGrowler root, so any new
-            // element must go between matching start and end calls.
-            writer.WriteStartElement("SpaceflightUrl");
-            writer.WriteElementString("Url", "http://spaceflight.nasa.gov/realdata/sightings/cities/rss/index.cgi?country=United_States&region=Virginia&city=Chesapeake");
-            writer.WriteElementString("Name", "Chesapeake");
-            writer.WriteStartElement("NotificationTimes");
-            writer.WriteElementString("Time", "0.01:00:00");
+            // The two WriteEndElement calls in the loop close NotificationTimes and SpaceflightUrl.
+            // The two after it close Urls and the IssFlyoverGrowler root, so any new element must
+            // go between matching start and end calls.
+            foreach (SpaceflightUrlClass sfu in newSettings.sfuList)
+            {
+                writer.WriteStartElement("SpaceflightUrl");
+                writer.WriteElementString("Url", sfu.spaceflghtUrl);
+                writer.WriteElementString("Name", sfu.name);
+                writer.WriteStartElement("NotificationTimes");
+                foreach (TimeSpan time in sfu.notificationTimes)
+                    writer.WriteElementString("Time", time.ToString(@"d\.hh\:mm\:ss"));
 
-            writer.WriteEndElement();
-            writer.WriteEndElement();
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+            }
             writer.WriteEndElement();
 
             writer.WriteEndElement();

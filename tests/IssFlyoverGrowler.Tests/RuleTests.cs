@@ -40,9 +40,10 @@ namespace IssFlyoverGrowler.Tests
         }
 
         [Fact]
-        public void SaveSettings_writes_the_values_with_the_fixed_Urls_section()
+        public void SaveSettings_writes_the_values_and_the_locations()
         {
-            TestFiles.WriteSettings(5000, TestFiles.Location("Home", "http://127.0.0.1/home.xml", "0.00:10:00"));
+            TestFiles.WriteSettings(5000, TestFiles.Location("Home", "http://127.0.0.1/home.xml", "0.00:10:00", "1.00:30:00") +
+                                          TestFiles.Location("Cabin", "http://127.0.0.1/cabin.xml"));
             Settings settings = new Settings().GetOrCreateSettingsFile();
             settings.iPort = 6000;
             settings.b_StartMinimized = true;
@@ -52,8 +53,9 @@ namespace IssFlyoverGrowler.Tests
             Settings saved = new Settings().GetOrCreateSettingsFile();
             Assert.Equal(6000, saved.iPort);
             Assert.True(saved.b_StartMinimized);
-            Assert.Equal("Chesapeake", saved.sfuList.Single().name);
-            Assert.Equal(TimeSpan.FromHours(1), saved.sfuList.Single().notificationTimes.Single());
+            Assert.Equal(new[] { "Home", "Cabin" }, saved.sfuList.Select(l => l.name));
+            Assert.Equal("http://127.0.0.1/home.xml", saved.sfuList[0].spaceflghtUrl);
+            Assert.Equal(new[] { TimeSpan.FromMinutes(10), new TimeSpan(1, 0, 30, 0) }, saved.sfuList[0].notificationTimes);
         }
 
         [Fact]
