@@ -214,25 +214,27 @@ namespace IssFlyoverGrowler
                                 string key = String.Format("{0:s}", isc.flyoverStart - serverNotificationTime) + "/~/"
                                              + String.Format("{0:s}", isc.flyoverStart);
 
-                                if(!_flyoverNotificationList.ContainsKey(key)) // so we don't have to restart the app for new times
-                                {
-                                    FlyoverNotification flyoverNotification = new FlyoverNotification();
+                                // UpcomingFlyover and CalibrateTimers use this list on timer threads.
+                                lock (_flyoverNotificationList)
+                                    if(!_flyoverNotificationList.ContainsKey(key)) // so we don't have to restart the app for new times
+                                    {
+                                        FlyoverNotification flyoverNotification = new FlyoverNotification();
 
-                                    flyoverNotification.Elapsed += UpcomingFlyover;
-                                    flyoverNotification.Interval = msg_alert_time;
-                                    flyoverNotification.Enabled = true;
-                                    // The timer fires once. Its interval is positive because of the
-                                    // check above.
-                                    flyoverNotification.AutoReset = false;
+                                        flyoverNotification.Elapsed += UpcomingFlyover;
+                                        flyoverNotification.Interval = msg_alert_time;
+                                        flyoverNotification.Enabled = true;
+                                        // The timer fires once. Its interval is positive because of the
+                                        // check above.
+                                        flyoverNotification.AutoReset = false;
 
-                                    // the next line is for recalibration only
-                                    flyoverNotification.targetNotificationTime = isc.flyoverStart - serverNotificationTime;
-                                    flyoverNotification.key = key;
-                                    flyoverNotification.flyoverTime = isc.flyoverStart;
-                                    flyoverNotification.name = sfu.name;
+                                        // the next line is for recalibration only
+                                        flyoverNotification.targetNotificationTime = isc.flyoverStart - serverNotificationTime;
+                                        flyoverNotification.key = key;
+                                        flyoverNotification.flyoverTime = isc.flyoverStart;
+                                        flyoverNotification.name = sfu.name;
 
-                                    _flyoverNotificationList.Add(key, flyoverNotification);                               
-                                }
+                                        _flyoverNotificationList.Add(key, flyoverNotification);                               
+                                    }
                             }
                         }
 
@@ -290,6 +292,7 @@ namespace IssFlyoverGrowler
             Dictionary<string, FlyoverNotification> newFlyoverNotificationList = new Dictionary<string, FlyoverNotification>();
             string debugString = "Old Interval, New Interval, Difference\n";
 
+            lock (_flyoverNotificationList)
             foreach (KeyValuePair<string, FlyoverNotification> kvp in _flyoverNotificationList)
             {
                 FlyoverNotification fon = new FlyoverNotification();
@@ -338,7 +341,8 @@ namespace IssFlyoverGrowler
             Log("Growling: " + title + ": " + message);
             // Removal keeps the list limited to pending alerts. A later fetch will not add the
             // entry again, because its alert time is then past.
-            _flyoverNotificationList.Remove(fon.key);
+            lock (_flyoverNotificationList)
+                _flyoverNotificationList.Remove(fon.key);
         }
 
 

@@ -29,14 +29,14 @@ namespace IssFlyoverGrowler
 
         /// <summary>
         /// Cuts each field out of the feed description by its label. Each start offset is the label
-        /// length plus one, so "Title:" gives 6 and "Duration:" gives 10, which skips one
+        /// length plus one, so "Title:" gives 7 and "Duration:" gives 10, which skips one
         /// separating space. Each end stops one character before "&lt;br/&gt;" to drop the trailing
         /// space.
         /// </summary>
         public IssSightingClass ParseStringIntoIssSightingClass(string s)
         {
             //get the title information
-            int titlePosition = s.IndexOf("Title:") + 6;
+            int titlePosition = s.IndexOf("Title:") + 7;
             // If a label is missing, IndexOf returns -1 and the start becomes a small positive
             // offset near the beginning. Substring can then throw or return the wrong text, so
             // every label must be present.
