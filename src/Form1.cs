@@ -170,7 +170,7 @@ namespace IssFlyoverGrowler
                     WebClient client = new WebClient();
                     // A failed download or a malformed feed is logged below, and the next location
                     // is checked.
-                    string strIss = client.DownloadString(sfu.spaceflghtUrl);
+                    string strIss = client.DownloadString(sfu.spaceflightUrl);
 
                     Log("Length of strIss is " + strIss.Length);
 

@@ -10,7 +10,7 @@ namespace IssFlyoverGrowler
     /// </summary>
     class SpaceflightUrlClass
     {
-        public string spaceflghtUrl;
+        public string spaceflightUrl;
         public string name;
         public List<TimeSpan> notificationTimes = new List<TimeSpan>();
     }

@@ -51,7 +51,7 @@ namespace IssFlyoverGrowler
             foreach (SpaceflightUrlClass sfu in newSettings.sfuList)
             {
                 writer.WriteStartElement("SpaceflightUrl");
-                writer.WriteElementString("Url", sfu.spaceflghtUrl);
+                writer.WriteElementString("Url", sfu.spaceflightUrl);
                 writer.WriteElementString("Name", sfu.name);
                 writer.WriteStartElement("NotificationTimes");
                 foreach (TimeSpan time in sfu.notificationTimes)
@@ -185,7 +185,7 @@ namespace IssFlyoverGrowler
                     SpaceflightUrlClass sfu = new SpaceflightUrlClass();
                     // Url and Name are required. If either is missing, SelectSingleNode returns
                     // null and InnerText throws, so the whole file is treated as unreadable.
-                    sfu.spaceflghtUrl = node.SelectSingleNode("Url").InnerText;
+                    sfu.spaceflightUrl = node.SelectSingleNode("Url").InnerText;
                     sfu.name = node.SelectSingleNode("Name").InnerText;
                     sfu.notificationTimes.Clear();
                     XmlNodeList notificationTimeNodes = node.SelectNodes("NotificationTimes/Time");

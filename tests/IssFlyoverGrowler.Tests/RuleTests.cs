@@ -35,7 +35,7 @@ namespace IssFlyoverGrowler.Tests
             Assert.Equal("pw", settings.strServerPassword);
             Assert.True(settings.b_LoggingEnabled);
             Assert.Equal(new[] { "Home", "Cabin" }, settings.sfuList.Select(l => l.name));
-            Assert.Equal("http://127.0.0.1/cabin.xml", settings.sfuList[1].spaceflghtUrl);
+            Assert.Equal("http://127.0.0.1/cabin.xml", settings.sfuList[1].spaceflightUrl);
             Assert.Equal(new[] { TimeSpan.FromHours(1), new TimeSpan(1, 0, 30, 0) }, settings.sfuList[0].notificationTimes);
         }
 
@@ -54,7 +54,7 @@ namespace IssFlyoverGrowler.Tests
             Assert.Equal(6000, saved.iPort);
             Assert.True(saved.b_StartMinimized);
             Assert.Equal(new[] { "Home", "Cabin" }, saved.sfuList.Select(l => l.name));
-            Assert.Equal("http://127.0.0.1/home.xml", saved.sfuList[0].spaceflghtUrl);
+            Assert.Equal("http://127.0.0.1/home.xml", saved.sfuList[0].spaceflightUrl);
             Assert.Equal(new[] { TimeSpan.FromMinutes(10), new TimeSpan(1, 0, 30, 0) }, saved.sfuList[0].notificationTimes);
         }
 
