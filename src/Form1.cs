@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Timers;
@@ -289,13 +288,11 @@ namespace IssFlyoverGrowler
         /// </summary>
         public void CalibrateTimers()
         {
-            Dictionary<string, FlyoverNotification> newFlyoverNotificationList = new Dictionary<string, FlyoverNotification>();
             string debugString = "Old Interval, New Interval, Difference\n";
 
             lock (_flyoverNotificationList)
             foreach (KeyValuePair<string, FlyoverNotification> kvp in _flyoverNotificationList)
             {
-                FlyoverNotification fon = new FlyoverNotification();
                 var oldInterval = kvp.Value.Interval - 20000;
                 var newInterval = kvp.Value.targetNotificationTime - DateTime.Now;
                 var newTotalIntervalInMilliseconds = newInterval.TotalMilliseconds;
@@ -322,7 +319,6 @@ namespace IssFlyoverGrowler
             // remaining.
             TimeSpan timeToFlyover = fon.flyoverTime - fon.targetNotificationTime;
             string duration = _iscList[flyoverKey].duration;
-            string flyoverDateAndTimeAsString = _iscList[flyoverKey].flyoverStart.ToString();
             string flyoverStartDate = _iscList[flyoverKey].flyoverStart.Date.ToShortDateString();
             string flyoverStartTime = _iscList[flyoverKey].flyoverStart.ToShortTimeString();
             string maxElevation = _iscList[flyoverKey].maxElevation.ToString();
@@ -360,7 +356,7 @@ namespace IssFlyoverGrowler
             // icon.
             if (icon == null)
             {
-                notification.Icon = (Image)Resources.ISS_Image;
+                notification.Icon = Resources.ISS_Image;
             }
             else
             {

@@ -140,8 +140,7 @@ namespace IssFlyoverGrowler
                     System.Windows.Forms.MessageBox.Show("There was an error writing to the settings file at\n" + strXmlPath + "\nThe error returned was " + e.Message);
                     // When the file cannot be written, this fallback instance also has null
                     // strings, port 0 and no feeds.
-                    Settings settings = new Settings();
-                    return settings;
+                    return new Settings();
                 }
             }
         }
